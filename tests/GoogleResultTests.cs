@@ -59,7 +59,7 @@ namespace SelnoNia.Tests
 
         [Theory]
         [InlineData("http://www.a.com/p", "www.a.com/TX/homes")]
-        [InlineData("http://www.a.com/12-Oak-TX-78701", "www.a.com/p")]
+        [InlineData("http://www.a.com/12-Oak-tx-78701", "www.a.com/p")]
         [InlineData("http://www.a.com/TX/oak", "www.a.com/p")]
         public void FallsBackToTheCiteAndLinkForTheState(string href, string cite)
         {
@@ -98,6 +98,24 @@ namespace SelnoNia.Tests
             Assert.Same(first, new GoogleResults(results)[first.Key]);
             Assert.Throws<ArgumentException>(() => results.Add(first.Key, other));
             Assert.Throws<ArgumentNullException>(() => results.Add(new GoogleResult("http://www.a.com/p", "Home", "www.a.com/p", "")));
+        }
+
+        [Fact]
+        public void GivesOneListingFoundOnTwoSitesOneKey()
+        {
+            GoogleResults results = new GoogleResults();
+            results.Add(new GoogleResult("http://www.a.com/p", "12 Oak Ln, Austin, TX 78701", "www.a.com/p", Label));
+            results.Add(new GoogleResult("http://www.b.com/listing/12-Oak-Ln-Austin/1234567", "Oak home", "www.b.com/austin_tx_homes/1234567", ""));
+            Assert.Single(results);
+        }
+
+        [Fact]
+        public void GivesListingsInTwoStatesTwoKeys()
+        {
+            GoogleResults results = new GoogleResults();
+            results.Add(new GoogleResult("http://www.a.com/p", "12 Oak Ln, Austin, TX 78701", "www.a.com/p", "MLS ID #: 7654321"));
+            results.Add(new GoogleResult("http://www.a.com/p", "12 Oak Ln, Springfield, IL 62701", "www.a.com/p", "MLS ID #: 7654321"));
+            Assert.Equal(2, results.Count);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace SelnoNia.Util
        {
            string lower = input.Substring(0, input.Length / 2);
            string upper = input.Substring(input.Length / 2);
-           Int64 result = (((Int64)lower.GetHashCode()) << 32) | upper.GetHashCode();
+           Int64 result = (((Int64)lower.GetHashCode()) << 32) | (uint)upper.GetHashCode();
            return result;
        }
     }

@@ -281,18 +281,18 @@ namespace SelnoNia.parsers
                 State = Regex.Match(Cite, @"\b" + states + @"\b").Value;
             }
 
-            // The letters are kept as found, so '_tx_' gives 'tx', and the key then differs from
-            // one built with 'TX'.
+            // The letters are upper-cased, so '_tx_' gives 'TX' and the key matches one built with
+            // 'TX'.
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Cite, @"_" + states + @"_", RegexOptions.IgnoreCase))
             {
                 string jimmy = Regex.Match(Cite, @"_" + states + @"_", RegexOptions.IgnoreCase).Value;
-                State = jimmy.Trim(new char[] { '_' });
+                State = jimmy.Trim(new char[] { '_' }).ToUpperInvariant();
             }
 
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Href, @"-" + states + @"-", RegexOptions.IgnoreCase))
             {
                 string jimmy = Regex.Match(Href, @"-" + states + @"-", RegexOptions.IgnoreCase).Value;
-                State = jimmy.Trim(new char[] { '-' });
+                State = jimmy.Trim(new char[] { '-' }).ToUpperInvariant();
             }
 
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Href, @"\b" + states + @"\b"))
