@@ -33,6 +33,7 @@ namespace SelnoNia.Tests
         [InlineData("http://www.a.com/p", "Home MLS# 2345678", "www.a.com/p", Label, "1234567")]
         [InlineData("http://www.a.com/p", "Home MLS# 2345678", "www.a.com/p", "", "2345678")]
         [InlineData("http://www.a.com/mls-3456789/home", "Home", "www.a.com/p", "", "3456789")]
+        [InlineData("http://www.a.com/homes/mls3456789", "Home", "www.a.com/p", "", "3456789")]
         [InlineData("http://www.a.com/p", "Home", "www.a.com/homes/4567890.html", "", "4567890")]
         [InlineData("http://www.a.com/p", "Home", "www.a.com/homes/oak-5678901", "", "5678901")]
         [InlineData("http://www.a.com/p", "Home", "www.a.com/mls_6789012_oak", "", "6789012")]
@@ -74,6 +75,15 @@ namespace SelnoNia.Tests
             Assert.Equal("45", r.Addressnumber);
             Assert.Equal("45 Oak Rd Austin", r.Address);
             Assert.NotNull(r.Key);
+        }
+
+        [Fact]
+        public void ReadsAResultWhoseLinkIsNotAbsolute()
+        {
+            GoogleResult r = new GoogleResult("www.a.com/homes/12-Oak-Ln/7654321", "Oak home", "www.a.com/TX", "");
+            Assert.Equal("", r.Domain);
+            Assert.NotNull(r.Key);
+            Assert.StartsWith(", mls: 7654321, state: TX, address num: 12", r.ToString());
         }
 
         [Theory]

@@ -151,7 +151,8 @@ namespace SelnoNia.parsers
             Snip = snip.Replace("<b>...</b>", "").Replace("<b>", "").Replace("</b>", "");
             Uri uriResult;
             Uri.TryCreate(Href, UriKind.Absolute, out uriResult);
-            Domain = uriResult.Host;
+            // A link that is not absolute, such as 'www.a.com/p', leaves Domain empty.
+            Domain = uriResult != null ? uriResult.Host : "";
 
             // Changes only the local raw cite, which still has its bold tags. '.html' and '.aspx'
             // are removed before '.htm' and '.asp' so no 'l' or 'x' is left, which lets
@@ -181,9 +182,9 @@ namespace SelnoNia.parsers
             {
                 Mlsid = Regex.Match(Title, @"MLS ?#? ?" + _mls, RegexOptions.IgnoreCase).Groups[1].Captures[0].Value;  
             }            
-            else if (Regex.IsMatch(Href, @"mls.?" + _mls, RegexOptions.IgnoreCase))
+            else if (Regex.IsMatch(Href, @"mls[^\d]?" + _mls, RegexOptions.IgnoreCase))
             {
-                Mlsid = Regex.Match(Href, @"mls.?" + _mls, RegexOptions.IgnoreCase).Groups[1].Captures[0].Value;                
+                Mlsid = Regex.Match(Href, @"mls[^\d]?" + _mls, RegexOptions.IgnoreCase).Groups[1].Captures[0].Value;                
             }
             else if (Regex.IsMatch(cite, @"/" + _mls + "$"))
             {
@@ -195,10 +196,10 @@ namespace SelnoNia.parsers
             {
                 Mlsid = Regex.Match(cite, @"-" + _mls + "$").Groups[1].Captures[0].Value;                
             }
-            else if (Regex.IsMatch(Cite, @"mls.?" + _mls + "_", RegexOptions.IgnoreCase))
+            else if (Regex.IsMatch(Cite, @"mls[^\d]?" + _mls + "_", RegexOptions.IgnoreCase))
             {
                 // Reads the cleaned Cite property and needs an underscore after the number.
-                Mlsid = Regex.Match(Cite, @"mls.?" + _mls + "_", RegexOptions.IgnoreCase).Groups[1].Captures[0].Value;
+                Mlsid = Regex.Match(Cite, @"mls[^\d]?" + _mls + "_", RegexOptions.IgnoreCase).Groups[1].Captures[0].Value;
             }
             else if (Regex.IsMatch(Href, @"/" + _mls + "$"))
             {
