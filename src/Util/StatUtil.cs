@@ -10,9 +10,9 @@ namespace SelnoNia.Util
     {
        public static Int64 GetHashCodeInt64(string input)
        {
-           string lower = input.Substring(0, input.Length / 2);
-           string upper = input.Substring(input.Length / 2);
-           Int64 result = (((Int64)lower.GetHashCode()) << 32) | (uint)upper.GetHashCode();
+           string firstHalf = input.Substring(0, input.Length / 2);
+           string secondHalf = input.Substring(input.Length / 2);
+           Int64 result = (((Int64)firstHalf.GetHashCode()) << 32) | (uint)secondHalf.GetHashCode();
            return result;
        }
     }
