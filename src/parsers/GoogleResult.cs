@@ -142,8 +142,7 @@ namespace SelnoNia.parsers
 
         public GoogleResult(string href, string title, string cite, string snip)
         {
-            string _href = href.Replace("/url?q=", "");
-            Href = _href.Split(new string[] { "&amp;" }, StringSplitOptions.None)[0];            
+            Href = href.Replace("/url?q=", "").Split(new string[] { "&amp;" }, StringSplitOptions.None)[0];            
             // '<b>...</b>' is removed before the bare tags so that bolded ellipses vanish instead
             // of leaving '...' behind.
             Title = title.Replace("<b>...</b>", "").Replace("<b>", "").Replace("</b>", "");
@@ -225,8 +224,7 @@ namespace SelnoNia.parsers
                 if (Regex.IsMatch(Title, @"\b" + states + @"\b"))
                 {
                     State = Regex.Match(Title, @"\b" + states + @"\b").Value;
-                    string enough = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim();
-                    Address = enough.Trim(new char[] { ',' });
+                    Address = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim().Trim(new char[] { ',' });
                 }
             }
             else if (Title.Contains("|") && Regex.IsMatch(Title.Split('|')[1].Trim(), @"^(\d{1,5})"))
@@ -238,8 +236,7 @@ namespace SelnoNia.parsers
                 if (Regex.IsMatch(Title, @"\b" + states + @"\b"))
                 {
                     State = Regex.Match(Title, @"\b" + states + @"\b").Value;
-                    string enough = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim();
-                    Address = enough.Trim(new char[] { ',' });
+                    Address = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim().Trim(new char[] { ',' });
                 }
             }
             else if (Title.Contains("-") && Regex.IsMatch(Title.Split('-')[1].Trim(), @"^(\d{1,5})"))
@@ -252,8 +249,7 @@ namespace SelnoNia.parsers
                 if (Regex.IsMatch(Title, @"\b" + states + @"\b"))
                 {
                     State = Regex.Match(Title, @"\b" + states + @"\b").Value;
-                    string enough = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim();
-                    Address = enough.Trim(new char[] { ',' });
+                    Address = Regex.Split(Title, @"\b" + states + @"\b")[0].Trim().Trim(new char[] { ',' });
                 }
             }
             else if (Title.Split('-').Count() > 2)
@@ -268,8 +264,7 @@ namespace SelnoNia.parsers
                     if (Regex.IsMatch(Title, @"\b" + states + @"\b"))
                     {
                         State = Regex.Match(Title, @"\b" + states + @"\b").Value;
-                        string enough = Regex.Split(thirdPiece, @"\b" + states + @"\b")[0].Trim();
-                        Address = enough.Trim(new char[] { ',' });
+                        Address = Regex.Split(thirdPiece, @"\b" + states + @"\b")[0].Trim().Trim(new char[] { ',' });
                     }
                 }
             }
@@ -286,14 +281,12 @@ namespace SelnoNia.parsers
             // 'TX'.
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Cite, @"_" + states + @"_", RegexOptions.IgnoreCase))
             {
-                string jimmy = Regex.Match(Cite, @"_" + states + @"_", RegexOptions.IgnoreCase).Value;
-                State = jimmy.Trim(new char[] { '_' }).ToUpperInvariant();
+                State = Regex.Match(Cite, @"_" + states + @"_", RegexOptions.IgnoreCase).Value.Trim(new char[] { '_' }).ToUpperInvariant();
             }
 
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Href, @"-" + states + @"-", RegexOptions.IgnoreCase))
             {
-                string jimmy = Regex.Match(Href, @"-" + states + @"-", RegexOptions.IgnoreCase).Value;
-                State = jimmy.Trim(new char[] { '-' }).ToUpperInvariant();
+                State = Regex.Match(Href, @"-" + states + @"-", RegexOptions.IgnoreCase).Value.Trim(new char[] { '-' }).ToUpperInvariant();
             }
 
             if (String.IsNullOrEmpty(State) && Regex.IsMatch(Href, @"\b" + states + @"\b"))
@@ -313,8 +306,7 @@ namespace SelnoNia.parsers
             {
                 if (Regex.IsMatch(Href.Replace(Mlsid, ""), @"/(Lot-)?\d{1,5}-"))
                 {
-                    string aa = Regex.Match(Href.Replace(Mlsid, ""), @"/(Lot-)?\d{1,5}-").Value;
-                    Addressnumber = aa.Trim(new char[] { '-' }).Trim(new char[] { '/' });
+                    Addressnumber = Regex.Match(Href.Replace(Mlsid, ""), @"/(Lot-)?\d{1,5}-").Value.Trim(new char[] { '-' }).Trim(new char[] { '/' });
                     if (Addressnumber.StartsWith("Lot-")) Addressnumber = Addressnumber.Replace("Lot-", "");
                 }
             }
